@@ -154,6 +154,10 @@ namespace PerspectiveEffect
 			// The edge coefficient is mapped to a curvature term. For example, Amount1 = 0.5 gives
 			// 1, Amount1 = 1 gives 0 and Amount1 = 2 gives -0.5.
 			double alpha1 = (1 - Amount1) / Amount1;
+			if (Amount5)
+			{
+				Amount2 = Amount1;
+			}
 			double alpha2 = (1 - Amount2) / Amount2;
 			double Amount;
 			double Amount7 = 1 / Amount3;
@@ -203,10 +207,6 @@ namespace PerspectiveEffect
 			// transparent.
 			c = u;
 			c.A = 0;
-			if (Amount5)
-			{
-				Amount2 = Amount1;
-			}
 			for (i = rect.Top; i < rect.Bottom; ++i)
 			{
 				for (j = rect.Left; j < rect.Right; ++j)

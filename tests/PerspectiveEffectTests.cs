@@ -135,4 +135,10 @@ public class PerspectiveEffectTests
 		Assert.Equal(0, dst[25, 50].A);
 		Assert.Equal(255, dst[26, 50].A);
 	}
+
+	[Fact]
+	public void LinkedCoefficientsUseCoefficientOneInEveryBand()
+	{
+		AssertSame(Render(Modes.Amount4Option1, 0.5, 0.5, 1, false, true, 0, 50), Render(Modes.Amount4Option1, 0.5, 2, 1, true, true, 0, 50));
+	}
 }
