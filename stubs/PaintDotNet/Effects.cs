@@ -46,7 +46,6 @@ namespace PaintDotNet.Effects
 			this.Name = name;
 			this.Image = image;
 			this.SubMenuName = subMenuName;
-			this.EffectFlags = flags;
 		}
 
 		public string Name { get; }
@@ -54,8 +53,6 @@ namespace PaintDotNet.Effects
 		public Image Image { get; }
 
 		public string SubMenuName { get; }
-
-		public EffectFlags EffectFlags { get; }
 
 		public EffectEnvironmentParameters EnvironmentParameters { get; } = new EffectEnvironmentParameters();
 
