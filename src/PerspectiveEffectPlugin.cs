@@ -73,11 +73,11 @@ namespace PerspectiveEffect
 		protected override PropertyCollection OnCreatePropertyCollection()
 		{
 			List<Property> list = new List<Property>();
-			// The three coefficients share the range 0 to 16 with default 1. Render divides by
-			// each of them.
-			list.Add(new DoubleProperty(PropertyNames.Amount1, 1d, 0d, 16d));
-			list.Add(new DoubleProperty(PropertyNames.Amount2, 1d, 0d, 16d));
-			list.Add(new DoubleProperty(PropertyNames.Amount3, 1d, 0d, 16d));
+			// The three coefficients share the range 0.01 to 16 with default 1. Render divides by
+			// each of them, so none may be 0.
+			list.Add(new DoubleProperty(PropertyNames.Amount1, 1d, 0.01d, 16d));
+			list.Add(new DoubleProperty(PropertyNames.Amount2, 1d, 0.01d, 16d));
+			list.Add(new DoubleProperty(PropertyNames.Amount3, 1d, 0.01d, 16d));
 			list.Add(StaticListChoiceProperty.CreateForEnum<Amount4Options>(PropertyNames.Amount4, Amount4Options.Amount4Option1, false));
 			list.Add(new BooleanProperty(PropertyNames.Amount5, false));
 			list.Add(new BooleanProperty(PropertyNames.Amount6, true));

@@ -106,6 +106,16 @@ public class PerspectiveEffectTests
 		Assert.Equal(sourceY, pixel.G);
 	}
 
+	// Render divides by each coefficient, so none takes 0: at 0 the whole image came out blank.
+	[Theory]
+	[InlineData(0, 1, 1)]
+	[InlineData(1, 0, 1)]
+	[InlineData(1, 1, 0)]
+	public void CoefficientsRefuseZero(double amount1, double amount2, double amount3)
+	{
+		Assert.Throws<ArgumentOutOfRangeException>(() => Render(Modes.Amount4Option1, amount1, amount2, amount3, false, false, 0));
+	}
+
 	[Fact]
 	public void BilinearBlendsWhereNearestNeighbourPicksOne()
 	{
