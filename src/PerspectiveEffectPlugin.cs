@@ -159,9 +159,8 @@ namespace PerspectiveEffect
 				Amount2 = Amount1;
 			}
 			double alpha2 = (1 - Amount2) / Amount2;
-			double Amount;
-			double Amount7 = 1 / Amount3;
-			double Amount8 = 1 / Amount3;
+			double scale;
+			double inverseAmount3 = 1 / Amount3;
 			double alphaX;
 			double alphaY;
 			double x = 0;
@@ -224,8 +223,8 @@ namespace PerspectiveEffect
 						// at the top toward 1/Amount2. For example, with Amount1 = 1, Amount2 = 2,
 						// Amount3 = 1, height 100 and row 50, the scale is 1/(1 + 0.5) ≈ 0.667.
 						// Columns are scaled about the center, and width / 2 is integer division.
-						Amount = 1 / (Amount1 + ((Amount2 - Amount1) * Amount7 * i) / height);
-						x = Amount * (j - width / 2) + width / 2;
+						scale = 1 / (Amount1 + ((Amount2 - Amount1) * inverseAmount3 * i) / height);
+						x = scale * (j - width / 2) + width / 2;
 						if (Amount1 <= Amount2)
 						{
 							// The source row is a nonlinear function of i / Amount3, so rows bunch
@@ -243,8 +242,8 @@ namespace PerspectiveEffect
 					{
 						// Horizontal modes use the vertical counterpart: a per-column scale of
 						// rows about the center.
-						Amount = 1 / (Amount1 + ((Amount2 - Amount1) * Amount7 * j) / width);
-						y = Amount * (i - height / 2) + height / 2;
+						scale = 1 / (Amount1 + ((Amount2 - Amount1) * inverseAmount3 * j) / width);
+						y = scale * (i - height / 2) + height / 2;
 						if (Amount1 <= Amount2)
 						{
 							x = (alphaX + coef) / ((coef / (j / Amount3)) + ((alphaX - alphaY) / alphaXright));
@@ -258,16 +257,16 @@ namespace PerspectiveEffect
 					}
 					if (Amount4 == 2)
 					{
-						Amount = 1 / (Amount1 + ((Amount2 - Amount1) * Amount7 * i) / height);
-						x = Amount * (j - width / 2) + width / 2;
+						scale = 1 / (Amount1 + ((Amount2 - Amount1) * inverseAmount3 * i) / height);
+						x = scale * (j - width / 2) + width / 2;
 						// Trapezoid modes map rows linearly. Only the per-row width scale varies.
-						y = Amount7 * i;
+						y = inverseAmount3 * i;
 					}
 					if (Amount4 == 3)
 					{
-						Amount = 1 / (Amount1 + ((Amount2 - Amount1) * Amount7 * j) / width);
-						y = Amount * (i - height / 2) + height / 2;
-						x = Amount8 * j;
+						scale = 1 / (Amount1 + ((Amount2 - Amount1) * inverseAmount3 * j) / width);
+						y = scale * (i - height / 2) + height / 2;
+						x = inverseAmount3 * j;
 					}
 					// When Amount6 is false, sampling is nearest neighbor. When it is true,
 					// sampling is bilinear.
