@@ -165,8 +165,8 @@ namespace PerspectiveEffect
 			double alphaY;
 			double x = 0;
 			double y = 0;
-			double x1 = 0;
-			double y1 = 0;
+			int x1 = 0;
+			int y1 = 0;
 			int i, j;
 			int x2;
 			int x3;
@@ -279,7 +279,7 @@ namespace PerspectiveEffect
 						{
 							x1 = (int)(x + 0.5);
 							y1 = (int)(y + 0.5);
-							dst[j, i] = src[(int)x1, (int)y1];
+							dst[j, i] = src[x1, y1];
 						}
 						else
 						{
@@ -306,19 +306,19 @@ namespace PerspectiveEffect
 							frac2_y = y - y2;
 							frac1_y = 1.0 - frac2_y;
 							u = dst[j, i];
-							a1 = src[(int)x2, (int)y2];
+							a1 = src[x2, y2];
 							// If either edge coefficient is below 1, samples on the source border
 							// lose their alpha. The image edge then blends into the transparent
 							// surround instead of ending in a hard line.
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (x2 == 0) { a1.A = 0; } }
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (y2 == 0) { a1.A = 0; } }
-							a2 = src[(int)x3, (int)y2];
+							a2 = src[x3, y2];
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (x2 == width - 1) { a2.A = 0; } }
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (y2 == 0) { a2.A = 0; } }
-							a3 = src[(int)x2, (int)y3];
+							a3 = src[x2, y3];
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (x2 == 0) { a3.A = 0; } }
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (y2 == height - 1) { a3.A = 0; } }
-							a4 = src[(int)x3, (int)y3];
+							a4 = src[x3, y3];
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (x2 == width - 1) { a4.A = 0; } }
 							if (Amount1 < 1.0 || Amount2 < 1.0) { if (y2 == height - 1) { a4.A = 0; } }
 							// The four bilinear weights sum to 1, so each channel stays within 0
