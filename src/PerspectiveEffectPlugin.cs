@@ -192,8 +192,7 @@ namespace PerspectiveEffect
 			ColorBgra a3;
 			ColorBgra a4;
 			ColorBgra c;
-			Rectangle b = dst.Bounds;
-			width = b.Right;
+			width = dst.Bounds.Right;
 			height = dst.Bounds.Bottom;
 			coef = 1;
 
